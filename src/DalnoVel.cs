@@ -43,7 +43,7 @@ namespace De.DalnoVel
             else
             {
                 if (jobFile.ScanSetting != null &&
-                    jobFile.ScanSetting.ScanStatus != LantavoProcessStatus.Virtual)
+                    jobFile.ScanSetting.ScanStatus != LantavoProcessingStatuses.Virtual)
                 {
                     string fileName = jobFile.ScanSetting.FileName;
 

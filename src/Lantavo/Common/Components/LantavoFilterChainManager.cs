@@ -161,7 +161,7 @@ namespace De.DalnoVel
 			_commandManager.AddCommandFromParameter(lantavoGffCommandParameterHistogram);
 		}
 
-		private static void SetBlackWhiteOnFilter(LantavoFilterBlackWhitePoint filter, LantavoBlackWhitePoint blackAndWhitePoint)
+		internal static void SetBlackWhiteOnFilter(LantavoFilterBlackWhitePoint filter, LantavoBlackWhitePoint blackAndWhitePoint)
 		{
 			if (filter == null)
 			{

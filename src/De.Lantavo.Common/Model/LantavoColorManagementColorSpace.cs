@@ -1,0 +1,9 @@
+namespace De.Lantavo.Common.Model
+{
+    public enum LantavoColorManagementColorSpace
+    {
+        ColorRgb,
+        RGB = ColorRgb,
+        Lab
+    }
+}

@@ -1,0 +1,10 @@
+namespace De.Lantavo.Common.Model
+{
+    public enum LantavoColorantColor
+    {
+        Black,
+        Cyan,
+        Magenta,
+        Yellow
+    }
+}

@@ -1,0 +1,9 @@
+namespace De.Lantavo.Common.Model
+{
+    public enum LantavoFilterChainColorSpace
+    {
+        BitMonochrome,
+        GreyScale,
+        RGBA
+    }
+}

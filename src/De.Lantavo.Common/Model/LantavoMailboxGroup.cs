@@ -1,0 +1,11 @@
+namespace De.Lantavo.Common.Model
+{
+    public enum LantavoMailboxGroup
+    {
+        Unknown = 0,
+        Local = 1,
+        Network,
+        Ftp,
+        Email
+    }
+}

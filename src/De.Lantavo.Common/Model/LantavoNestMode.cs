@@ -1,0 +1,9 @@
+namespace De.Lantavo.Common.Model
+{
+    public enum LantavoNestMode
+    {
+        Off,
+        NestTogether,
+        PerObject
+    }
+}

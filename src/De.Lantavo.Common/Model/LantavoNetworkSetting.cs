@@ -1,0 +1,7 @@
+namespace De.Lantavo.Common.Model
+{
+    public class LantavoNetworkSetting
+    {
+        public string IpAddress { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace De.Lantavo.Common.Model
+{
+    public class LantavoPrintFilterChainLab : LantavoFilterChain
+    {
+        public LantavoFilterColorExchange ColorExchange { get; set; } = new LantavoFilterColorExchange();
+    }
+}

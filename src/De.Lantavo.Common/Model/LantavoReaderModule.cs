@@ -1,0 +1,7 @@
+namespace De.Lantavo.Common.Model
+{
+    public class LantavoReaderModule
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace De.Lantavo.Common.Model
+{
+    public class LantavoUser
+    {
+        public string DisplayName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace De.Lantavo.GraphicsEngine
+{
+    public interface ILantavoColorProfileProvider
+    {
+        string GetProfilePath(string profileName);
+    }
+}

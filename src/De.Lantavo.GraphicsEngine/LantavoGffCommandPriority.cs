@@ -1,0 +1,8 @@
+namespace De.Lantavo.GraphicsEngine
+{
+    public enum LantavoGffCommandPriority
+    {
+        Background,
+        High
+    }
+}

@@ -1,0 +1,9 @@
+namespace De.Lantavo.Printer
+{
+    public class LantavoCounterValue
+    {
+        public double Value { get; set; }
+
+        public long Unit { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace De.Lantavo.Printer
+{
+    public class LantavoProductInfo
+    {
+        public string SerialNumber { get; set; }
+    }
+}
