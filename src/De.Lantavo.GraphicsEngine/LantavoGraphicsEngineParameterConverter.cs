@@ -37,21 +37,7 @@ namespace De.Lantavo.GraphicsEngine
 
         public static string GetGraphicsEngineSetupRotate(LantavoRotation rotation)
         {
-            int angle = 0;
-            switch (rotation)
-            {
-                case LantavoRotation.Rotation90Backward:
-                    angle = 90;
-                    break;
-                case LantavoRotation.Rotation180Backward:
-                    angle = 180;
-                    break;
-                case LantavoRotation.Rotation270Backward:
-                    angle = 270;
-                    break;
-            }
-
-            return string.Format(CultureInfo.InvariantCulture, "/rotate=(/angle={0})", angle);
+            return "/rotate=(/rotation=" + rotation + ")";
         }
 
         public static string GetIccParameterForPostscript(LantavoColorManagementColorSpace colorSpace, LantavoIccSetting iccSetting, bool fixShowpageProblem, bool doubleBuffer, string profileName, LantavoColorManagementColorSpace targetColorSpace, ILantavoColorProfileProvider colorProfileProvider)
