@@ -21,6 +21,15 @@ namespace De.DalnoVel.Tests
         }
 
         [Fact]
+        public void QuotesInsideFieldsAreDoubled()
+        {
+            var item = Job(7, LantavoJobTypes.None, "Plan");
+            item.AccountingSetting.AccountingValues[1].Value = "12\" roll";
+
+            Assert.Contains(",\"P-7\",\"12\"\" roll\",\"1\",", Run(item, LantavoUnitSystem.Metric, 1)[0]);
+        }
+
+        [Fact]
         public void UnknownUserGivesOwnerAndEnglishGivesSquareFeet()
         {
             var fields = Fields(Run(Job(8, LantavoJobTypes.None, "Plan"), LantavoUnitSystem.English, 1)[0]);

@@ -135,7 +135,7 @@ namespace De.DalnoVel {
           break;
       }
 
-      var escapedEntried = csvEntries.Select(x => string.Format(CultureInfo.InvariantCulture, "\"{0}\"", x));
+      var escapedEntried = csvEntries.Select(x => string.Format(CultureInfo.InvariantCulture, "\"{0}\"", x?.Replace("\"", "\"\"")));
 
       return String.Join(",", escapedEntried);
     }
