@@ -88,6 +88,24 @@ namespace De.DalnoVel.Tests
             Assert.Throws<InvalidOperationException>(() => noTasks.DoNest());
         }
 
+        [Fact]
+        public void ClearedOrReplacedObjectsLeaveTheirTask()
+        {
+            var first = Task(2);
+            var second = Task(1);
+            var moved = first.PrintObjects[0];
+            var replaced = second.PrintObjects[0];
+            var cleared = first.PrintObjects[1];
+
+            second.PrintObjects[0] = moved;
+            first.PrintObjects.Clear();
+
+            Assert.Same(second, moved.PrintTask);
+            Assert.Null(replaced.PrintTask);
+            Assert.Null(cleared.PrintTask);
+            Assert.Equal(new[] { moved }, second.PrintObjects);
+        }
+
         private static List<LantavoPrintTask> Nest(LantavoPrintSetting setting, params LantavoPrintTask[] tasks)
         {
             return LantavoNester.PlacePrintObjects(tasks, setting).ToList();
