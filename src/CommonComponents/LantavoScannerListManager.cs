@@ -65,7 +65,7 @@ namespace De.DalnoVel
             {
                 if ((availableScannerInfos != null) && (availableScannerInfos.Count > 0))
                 {
-                    RegistryKey parentKey = GetRegistryKey(IMAGING_DEVICE_REGISTRY_KEY);
+                    using RegistryKey parentKey = GetRegistryKey(IMAGING_DEVICE_REGISTRY_KEY);
                     if (parentKey != null)
                     {
                         bool isInstalled;
@@ -116,7 +116,7 @@ namespace De.DalnoVel
         [LantavoTraceEntryExitAttribute]
         private void ReadAvailableScanners()
         {
-            RegistryKey registryKey = GetRegistryKey(IMAGING_DEVICE_REGISTRY_KEY);
+            using RegistryKey registryKey = GetRegistryKey(IMAGING_DEVICE_REGISTRY_KEY);
             _availableScannerInfos.Clear();
             foreach (string directoryPath in Directory.GetDirectories(_staticScannerDirectory, "*.*", SearchOption.TopDirectoryOnly))
             {
@@ -191,8 +191,9 @@ namespace De.DalnoVel
                         int subKeyNumber;
                         if (int.TryParse(subKeyName, out subKeyNumber))
                         {
+                            using RegistryKey subKey = parentKey.OpenSubKey(subKeyName);
                             string driverDescription =
-                                (string)parentKey.OpenSubKey(subKeyName).GetValue("DriverDesc");
+                                (string)subKey.GetValue("DriverDesc");
 
                             if ((driverDescription != null) &&
                                 (deviceName.CompareTo(driverDescription) == 0))

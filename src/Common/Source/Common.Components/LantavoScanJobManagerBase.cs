@@ -342,6 +342,16 @@ namespace De.DalnoVel
             return mailboxUploadHelper;
         }
 
+        private void DiscardFileUpload(LantavoJobFile jobFile)
+        {
+            LantavoMailboxUploadHelper mailboxUploadHelper;
+            if (_dictionaryJobFileIdToMailboxHelper.TryGetValue(jobFile.Id, out mailboxUploadHelper))
+            {
+                _dictionaryJobFileIdToMailboxHelper.Remove(jobFile.Id);
+                File.Delete(mailboxUploadHelper.TemporaryFullFilePath);
+            }
+        }
+
         [LantavoTraceEntryExit]
         private void SetScanStatusFinal(LantavoJobFile jobFile, LantavoProcessingStatuses status)
         {
@@ -503,6 +513,7 @@ namespace De.DalnoVel
                 {
                     LantavoTracer.TraceExceptionMessageAndType(exception, "Creation of gff command for job file {0} (Jobitem id {1}) failed.", jobFile.Id, jobFile.JobItem.Id);
                     SetScanStatusFinal(jobFile, LantavoProcessingStatuses.ErrorWhileProcessing);
+                    DiscardFileUpload(jobFile);
                 }
             }
             else
@@ -654,6 +665,7 @@ namespace De.DalnoVel
                         if (!success)
                         {
                             SetScanStatusFinal(jobFile, LantavoProcessingStatuses.ErrorWhileProcessing);
+                            DiscardFileUpload(jobFile);
                         }
 
                         StoreGffLogFile(eventArgs.LogFile, jobFile, success, eventArgs.Command.CommandType);

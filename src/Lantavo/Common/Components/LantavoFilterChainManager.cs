@@ -56,7 +56,6 @@ namespace De.DalnoVel
 					{
 						LantavoTracer.TraceInfo("Finished GffCommand '{0}'. ReferenceId={1}", e.Command.CommandType, e.Command.ReferenceId);
 						LantavoHistogram obj = (LantavoHistogram)(object)e.Result;
-						lantavoFilterChainManagerQueueItem.FinishCallback(obj, lantavoFilterChainManagerQueueItem.JobArea);
 						_workingTemplatesLock.EnterWriteLock();
 						try
 						{
@@ -66,6 +65,7 @@ namespace De.DalnoVel
 						{
 							_workingTemplatesLock.ExitWriteLock();
 						}
+						lantavoFilterChainManagerQueueItem.FinishCallback(obj, lantavoFilterChainManagerQueueItem.JobArea);
 					}
 					break;
 				}
