@@ -6,7 +6,6 @@ using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 using De.Lantavo.GraphicsEngine;
 using Ninject;
-using LantavoResolution = De.Lantavo.Common.Model.LantavoResolution;
 
 namespace De.DalnoVel
 {
@@ -22,7 +21,7 @@ namespace De.DalnoVel
 
 		private readonly List<LantavoFilterChainManagerQueueItem> _queue = new List<LantavoFilterChainManagerQueueItem>();
 
-		private readonly ReaderWriterLockSlim _workingTemplatesLock = new ReaderWriterLockSlim();
+		private readonly ReaderWriterLockSlim _queueLock = new ReaderWriterLockSlim();
 
 		[LantavoTraceEntryExit]
 		[Inject]
@@ -55,17 +54,17 @@ namespace De.DalnoVel
 					if (lantavoFilterChainManagerQueueItem != null)
 					{
 						LantavoTracer.TraceInfo("Finished GffCommand '{0}'. ReferenceId={1}", e.Command.CommandType, e.Command.ReferenceId);
-						LantavoHistogram obj = (LantavoHistogram)(object)e.Result;
-						_workingTemplatesLock.EnterWriteLock();
+						LantavoHistogram histogram = (LantavoHistogram)e.Result;
+						_queueLock.EnterWriteLock();
 						try
 						{
 							_queue.Remove(lantavoFilterChainManagerQueueItem);
 						}
 						finally
 						{
-							_workingTemplatesLock.ExitWriteLock();
+							_queueLock.ExitWriteLock();
 						}
-						lantavoFilterChainManagerQueueItem.FinishCallback(obj, lantavoFilterChainManagerQueueItem.JobArea);
+						lantavoFilterChainManagerQueueItem.FinishCallback(histogram, lantavoFilterChainManagerQueueItem.JobArea);
 					}
 					break;
 				}
@@ -85,14 +84,14 @@ namespace De.DalnoVel
 				LantavoFilterChainManagerQueueItem lantavoFilterChainManagerQueueItem = e?.Command?.CommandParameter?.Tag as LantavoFilterChainManagerQueueItem;
 				if (lantavoFilterChainManagerQueueItem != null)
 				{
-					_workingTemplatesLock.EnterWriteLock();
+					_queueLock.EnterWriteLock();
 					try
 					{
 						_queue.Remove(lantavoFilterChainManagerQueueItem);
 					}
 					finally
 					{
-						_workingTemplatesLock.ExitWriteLock();
+						_queueLock.ExitWriteLock();
 					}
 				}
 			}
@@ -145,13 +144,12 @@ namespace De.DalnoVel
 			{
 				bool fixShowpageProblem = false;
 				bool doubleBuffer = false;
-				LantavoRasterPageDetail lantavoRasterPageDetail2 = pageDetail as LantavoRasterPageDetail;
 				if (pageDetail is LantavoPdfPageDetail || pageDetail is LantavoPostscriptPageDetail)
 				{
-					string text = "sRGB_IEC61966-2-1_noBPC.icc";
-					iccParameterPostscript = LantavoGraphicsEngineParameterConverter.GetIccParameterForPostscript(printQualitySetting.ColorManagementColorSpace, printQualitySetting.IccSetting, fixShowpageProblem, doubleBuffer, text, LantavoColorManagementColorSpace.Lab, _colorProfileProvider);
+					string profileName = "sRGB_IEC61966-2-1_noBPC.icc";
+					iccParameterPostscript = LantavoGraphicsEngineParameterConverter.GetIccParameterForPostscript(printQualitySetting.ColorManagementColorSpace, printQualitySetting.IccSetting, fixShowpageProblem, doubleBuffer, profileName, LantavoColorManagementColorSpace.Lab, _colorProfileProvider);
 				}
-				else if (lantavoRasterPageDetail2 == null || (lantavoRasterPageDetail2.ColorMode == LantavoColorMode.ColorRgb && lantavoRasterPageDetail2.BitsPerSample >= 8))
+				else if (lantavoRasterPageDetail == null || (lantavoRasterPageDetail.ColorMode == LantavoColorMode.ColorRgb && lantavoRasterPageDetail.BitsPerSample >= 8))
 				{
 					iccParameterImage = LantavoGraphicsEngineParameterConverter.GetIccParameterForRaster(printQualitySetting.ColorManagementColorSpace, printQualitySetting.IccSetting, fixShowpageProblem, doubleBuffer, _colorProfileProvider);
 				}
@@ -202,14 +200,14 @@ namespace De.DalnoVel
 				throw new ArgumentNullException("finishCallback");
 			}
 			LantavoFilterChainManagerQueueItem lantavoFilterChainManagerQueueItem = new LantavoFilterChainManagerQueueItem(jobArea, rectangle, finishCallback);
-			_workingTemplatesLock.EnterWriteLock();
+			_queueLock.EnterWriteLock();
 			try
 			{
 				_queue.Add(lantavoFilterChainManagerQueueItem);
 			}
 			finally
 			{
-				_workingTemplatesLock.ExitWriteLock();
+				_queueLock.ExitWriteLock();
 			}
 			InitiateHistogram(lantavoFilterChainManagerQueueItem, null, LantavoColorManagementColorSpace.ColorRgb, isPicked: true);
 		}
@@ -233,14 +231,14 @@ namespace De.DalnoVel
 				throw new ArgumentNullException("finishCallback");
 			}
 			LantavoFilterChainManagerQueueItem lantavoFilterChainManagerQueueItem = new LantavoFilterChainManagerQueueItem(jobArea, rectangle, finishCallback);
-			_workingTemplatesLock.EnterWriteLock();
+			_queueLock.EnterWriteLock();
 			try
 			{
 				_queue.Add(lantavoFilterChainManagerQueueItem);
 			}
 			finally
 			{
-				_workingTemplatesLock.ExitWriteLock();
+				_queueLock.ExitWriteLock();
 			}
 			InitiateHistogram(lantavoFilterChainManagerQueueItem, printQualitySetting, LantavoColorManagementColorSpace.Lab, isPicked: true);
 		}
@@ -255,27 +253,27 @@ namespace De.DalnoVel
 			{
 				throw new ArgumentNullException("finishCallback");
 			}
-			_workingTemplatesLock.EnterUpgradeableReadLock();
+			_queueLock.EnterUpgradeableReadLock();
 			try
 			{
-				if (!_queue.Any((LantavoFilterChainManagerQueueItem x) => x.JobArea.Id == jobArea.Id))
+				if (!_queue.Any(x => x.JobArea.Id == jobArea.Id))
 				{
 					LantavoFilterChainManagerQueueItem lantavoFilterChainManagerQueueItem = new LantavoFilterChainManagerQueueItem(jobArea, new LantavoRelativeRectangle(0.0, 0.0, 1.0, 1.0), finishCallback);
-					_workingTemplatesLock.EnterWriteLock();
+					_queueLock.EnterWriteLock();
 					try
 					{
 						_queue.Add(lantavoFilterChainManagerQueueItem);
 					}
 					finally
 					{
-						_workingTemplatesLock.ExitWriteLock();
+						_queueLock.ExitWriteLock();
 					}
 					InitiateHistogram(lantavoFilterChainManagerQueueItem, null, LantavoColorManagementColorSpace.ColorRgb, isPicked: false);
 				}
 			}
 			finally
 			{
-				_workingTemplatesLock.ExitUpgradeableReadLock();
+				_queueLock.ExitUpgradeableReadLock();
 			}
 		}
 
@@ -290,10 +288,10 @@ namespace De.DalnoVel
 			lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.IsAdaptive = false;
 			if (lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.IsColorized)
 			{
-				int num = (lantavoBlackWhitePoint.BlackPoint.ValueR + lantavoBlackWhitePoint.BlackPoint.ValueG + lantavoBlackWhitePoint.BlackPoint.ValueB) / 3;
-				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value0 = Convert.ToByte(num);
-				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value1 = Convert.ToByte(num);
-				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value2 = Convert.ToByte(num);
+				int average = (lantavoBlackWhitePoint.BlackPoint.ValueR + lantavoBlackWhitePoint.BlackPoint.ValueG + lantavoBlackWhitePoint.BlackPoint.ValueB) / 3;
+				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value0 = Convert.ToByte(average);
+				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value1 = Convert.ToByte(average);
+				lantavoPrintFilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value2 = Convert.ToByte(average);
 			}
 			else
 			{
@@ -315,10 +313,10 @@ namespace De.DalnoVel
 			lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.IsAdaptive = false;
 			if (lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.IsColorized)
 			{
-				int num = (lantavoBlackWhitePoint.WhitePoint.ValueR + lantavoBlackWhitePoint.WhitePoint.ValueG + lantavoBlackWhitePoint.WhitePoint.ValueB) / 3;
-				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value0 = Convert.ToByte(num);
-				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value1 = Convert.ToByte(num);
-				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value2 = Convert.ToByte(num);
+				int average = (lantavoBlackWhitePoint.WhitePoint.ValueR + lantavoBlackWhitePoint.WhitePoint.ValueG + lantavoBlackWhitePoint.WhitePoint.ValueB) / 3;
+				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value0 = Convert.ToByte(average);
+				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value1 = Convert.ToByte(average);
+				lantavoPrintFilterChainRgb.BlackWhitePoint.WhitePoint.Value.Value2 = Convert.ToByte(average);
 			}
 			else
 			{
@@ -526,7 +524,7 @@ namespace De.DalnoVel
 			}
 			LantavoRgbColorValue lantavoRgbColorValue = lantavoHistogramRgb.CalculateMedianColor();
 			LantavoPrintFilterChainRgb lantavoPrintFilterChainRgb = LantavoNewTools.DeepClone(printQualitySetting.FilterChainRgb);
-			LantavoGreyCorrection item = new LantavoGreyCorrection
+			LantavoGreyCorrection greyCorrection = new LantavoGreyCorrection
 			{
 				Value = 
 				{
@@ -535,7 +533,7 @@ namespace De.DalnoVel
 					Value2 = Convert.ToByte(lantavoRgbColorValue.ValueB)
 				}
 			};
-			lantavoPrintFilterChainRgb.GreyCorrection.GreyCorrections.Add(item);
+			lantavoPrintFilterChainRgb.GreyCorrection.GreyCorrections.Add(greyCorrection);
 			printQualitySetting.FilterChainRgb = lantavoPrintFilterChainRgb;
 		}
 
@@ -547,7 +545,7 @@ namespace De.DalnoVel
 			}
 			LantavoRgbColorValue lantavoRgbColorValue = lantavoHistogramRgb.CalculateMedianColor();
 			LantavoScanFilterChainColor lantavoScanFilterChainColor = LantavoNewTools.DeepClone(scanSetting.FilterChainColor);
-			LantavoGreyCorrection item = new LantavoGreyCorrection
+			LantavoGreyCorrection greyCorrection = new LantavoGreyCorrection
 			{
 				Value = 
 				{
@@ -556,7 +554,7 @@ namespace De.DalnoVel
 					Value2 = Convert.ToByte(lantavoRgbColorValue.ValueB)
 				}
 			};
-			lantavoScanFilterChainColor.GreyCorrection.GreyCorrections.Add(item);
+			lantavoScanFilterChainColor.GreyCorrection.GreyCorrections.Add(greyCorrection);
 			scanSetting.FilterChainColor = lantavoScanFilterChainColor;
 		}
 
@@ -567,9 +565,9 @@ namespace De.DalnoVel
 				return;
 			}
 			LantavoLabColorValue lantavoLabColorValue = lantavoHistogramLab.CalculateMedianColor();
-			double val = lantavoHistogramLab.CalculateRadius();
+			double radius = lantavoHistogramLab.CalculateRadius();
 			LantavoPrintFilterChainLab lantavoPrintFilterChainLab = LantavoNewTools.DeepClone(printQualitySetting.FilterChainLab);
-			LantavoColorExchange item = new LantavoColorExchange
+			LantavoColorExchange colorExchange = new LantavoColorExchange
 			{
 				SourceColor = 
 				{
@@ -578,9 +576,9 @@ namespace De.DalnoVel
 					ValueB = lantavoLabColorValue.ValueB
 				}
 			};
-			item.TargetColor.CopyContent(item.SourceColor);
-			item.ExchangeRadius = Convert.ToInt16(Math.Min(100.0, Math.Round(val)));
-			lantavoPrintFilterChainLab.ColorExchange.ColorExchanges.Add(item);
+			colorExchange.TargetColor.CopyContent(colorExchange.SourceColor);
+			colorExchange.ExchangeRadius = Convert.ToInt16(Math.Min(100.0, Math.Round(radius)));
+			lantavoPrintFilterChainLab.ColorExchange.ColorExchanges.Add(colorExchange);
 			printQualitySetting.FilterChainLab = lantavoPrintFilterChainLab;
 		}
 	}
