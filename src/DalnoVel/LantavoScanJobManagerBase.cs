@@ -759,7 +759,7 @@ namespace De.DalnoVel
             string graphicsEngineDebugPath = GraphicsEngineDebugPath;
             string destinationFile = string.Empty;
 
-            if (!string.IsNullOrEmpty(logFile) & !string.IsNullOrEmpty(graphicsEngineDebugPath))
+            if (!string.IsNullOrEmpty(logFile) && !string.IsNullOrEmpty(graphicsEngineDebugPath))
             {
                 if (File.Exists(logFile))
                 {

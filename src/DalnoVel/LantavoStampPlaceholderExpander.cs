@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using De.DalnoVel;
 using De.Lantavo.Common.Model;
 
 namespace De.DalnoVel

@@ -290,9 +290,9 @@ namespace De.DalnoVel
             }
 
             var result = text;
-            foreach (var language in this.ExpandedPlaceholders)
+            foreach (var placeholder in this.ExpandedPlaceholders)
             {
-                result = result.Replace("{" + language.Key + "}", language.Value);
+                result = result.Replace("{" + placeholder.Key + "}", placeholder.Value);
             }
 
             result = FormattedDateTimeReplacement(result, LantavoCommonResource.CommonPlaceholder_DateTime_Name, dateTimeNow, this.CurrentCulture);

@@ -29,11 +29,11 @@ namespace De.DalnoVel {
 
     public void DoNest() {
       if(GlobalNestingSetting == null) {
-        throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat("{0} is null.", new object[] { "GlobalNestingSetting" }));
+        throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat("{0} is null.", "GlobalNestingSetting"));
       }
 
       if(PrintTasksToNest == null) {
-        throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat("{0} is null.", new object[] { "PrintTasksToNest" }));
+        throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat("{0} is null.", "PrintTasksToNest"));
       }
 
       _nestedPrintTasks = new List<LantavoPrintTask>();
@@ -62,10 +62,10 @@ namespace De.DalnoVel {
         }
 
         var maxElementCount = nestSetting.EffectiveMaximumCount;
-        var maxRowCount = nestSetting.EffectiveMaximumHeight;
+        var maxRowHeight = nestSetting.EffectiveMaximumHeight;
 
         if(nestSetting.NestingMode != LantavoNestMode.NestTogether || !CanNestTogether(currentRow, printTask)) {
-          // Add the completed row to the reslut and start a new row...
+          // Add the completed row to the result and start a new row...
           if(currentRow != null && currentRow.PrintObjects.Any()) {
             _nestedPrintTasks.Add(currentRow);
             LantavoTracer.TraceDebug("Nesting: Created row with {0} objects", currentRow.PrintObjects.Count);
@@ -95,10 +95,10 @@ namespace De.DalnoVel {
           var resultObjectCount = currentRow.PrintObjects.Count() + 1 + i;
 
           if(resultObjectCount >= maxElementCount || currentRowPosition + objectSize.Width > rollWidth
-              || (currentColPosition + currentColHeight > maxRowCount && hadRowHeight)) {
+              || (currentColPosition + currentColHeight > maxRowHeight && hadRowHeight)) {
             // Current Row is finished. Add the new LantavoPrintTask to the LantavoPrintSettings
 
-            if(nestSetting.SavePaperCut && resultObjectCount < maxElementCount && currentColPosition + currentColHeight + objectSize.Height <= maxRowCount) {
+            if(nestSetting.SavePaperCut && resultObjectCount < maxElementCount && currentColPosition + currentColHeight + objectSize.Height <= maxRowHeight) {
               // SavePaperCut: At least 1 more can be fitted -> Start a new line and try again
               currentRowPosition = 0;
               currentColPosition = currentColPosition + (currentColHeight + nestSetting.NestingDistance) * printObject.AdditionalScaleFactorY;

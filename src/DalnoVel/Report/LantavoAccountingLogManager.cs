@@ -135,9 +135,9 @@ namespace De.DalnoVel {
           break;
       }
 
-      var escapedEntried = csvEntries.Select(x => string.Format(CultureInfo.InvariantCulture, "\"{0}\"", x?.Replace("\"", "\"\"")));
+      var escapedEntries = csvEntries.Select(x => string.Format(CultureInfo.InvariantCulture, "\"{0}\"", x?.Replace("\"", "\"\"")));
 
-      return String.Join(",", escapedEntried);
+      return String.Join(",", escapedEntries);
     }
 
     [LantavoTraceEntryExit]
